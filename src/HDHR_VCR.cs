@@ -30,6 +30,14 @@ namespace HDHR_VCR
         GetExtendedStyle = (First + 55)
     }
 
+    //the list view extended styles used by ListViewHelper
+    [System.Flags]
+    public enum ListViewExtendedStyles
+    {
+        BorderSelect = 0x00008000,
+        DoubleBuffer = 0x00010000
+    }
+
     //enums for the schedule class data
     public enum statusTypes
     {

@@ -713,6 +713,7 @@ namespace HDHR_VCR
 
             // Clearing both caches makes the first free-space query rebuild its WMI query.
             cachedCapLocation = cachedWMIQuery = null;
+            updateFreeSpace();
 
             // The tray icon is picked at the system small-icon size. Sizes other than 16, 32 and
             // 48 fall back to the 256 px image.
@@ -1549,8 +1550,10 @@ namespace HDHR_VCR
                     while (reader.Read()) {
                         if (reader.NodeType == XmlNodeType.Element && reader.Name == "program") {
                             recInfo recordingInfo = new recInfo();
+                            recordingInfo.parentForm = this;
                             recordingInfo.populateFromXML(reader.ReadOuterXml());
                             numPrograms++;
+                            recordingInfo.recID = recordingCounter;
                             recordingCounter++;
                             this.recordings.Add(recordingInfo.recID, recordingInfo);
                             recordingInfo.updateDisplay();

@@ -78,9 +78,9 @@ namespace HDHR_VCR
             versionInfo = appName + " v1.4";
             about.Clear();
             about.AppendText(versionInfo + "   -   Build TimeStamp: " + RetrieveLinkerTimestamp() + Environment.NewLine + "Program Folder: ");
-            RichTextBoxNative.InsertLink(about, exeFile.DirectoryName);
+            utility.addLink(about, exeFile.DirectoryName);
             about.AppendText(Environment.NewLine + Environment.NewLine + "Website: ");
-            RichTextBoxNative.InsertLink(about,"http://vcrapp.example/apps/HDHR-VCR/");
+            utility.addLink(about,"http://vcrapp.example/apps/HDHR-VCR/");
             about.AppendText(Environment.NewLine + "This program is free for noncommercial use & distribution." + Environment.NewLine + "See the readme.txt file for license details." + Environment.NewLine + Environment.NewLine + "Acknowledgements:" + Environment.NewLine + "Icon derived from work by Jordan Reyes" + Environment.NewLine + "Icon extraction routine by Morgan Vale, iconlib.example" + Environment.NewLine + "Additional Icon code by Casey Lund, iconcode.example" + Environment.NewLine + "Ctrl+C sending code by Riley Marsh, consoletools.example" + Environment.NewLine);
             about.Select(0, 0);
             about.ContextMenuStrip = utility.rtbContextMenu();
