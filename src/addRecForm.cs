@@ -17,9 +17,11 @@ namespace HDHR_VCR
         private System.Windows.Forms.Label channelLabel;
         private System.Windows.Forms.ComboBox channelSelect;
         private System.Windows.Forms.Label startLabel;
-        private System.Windows.Forms.DateTimePicker startPicker;
+        private System.Windows.Forms.DateTimePicker startDatePicker;
+        private System.Windows.Forms.DateTimePicker startTimePicker;
         private System.Windows.Forms.Label endLabel;
-        private System.Windows.Forms.DateTimePicker endPicker;
+        private System.Windows.Forms.DateTimePicker endDatePicker;
+        private System.Windows.Forms.DateTimePicker endTimePicker;
         private System.Windows.Forms.Label fileNameLabel;
         private System.Windows.Forms.TextBox fileNameText;
         private System.Windows.Forms.Label recurrenceLabel;
@@ -69,16 +71,18 @@ namespace HDHR_VCR
             if (entry == null)
             {
                 this.Text = "New Recording";
-                startPicker.Value = DateTime.Now.AddMinutes(1);
-                endPicker.Value = startPicker.Value.AddMinutes(30);
+                DateTime nextMinute = DateTime.Now.AddMinutes(1);
+                setTime(startDatePicker, startTimePicker, nextMinute.AddSeconds(-nextMinute.Second));
+                setTime(endDatePicker, endTimePicker, nextMinute.AddSeconds(-nextMinute.Second).AddMinutes(30));
                 fileNameText.Text = parentForm.currentSettings.defaultFileName;
                 statusGroup.Visible = false;
+                this.ClientSize = new System.Drawing.Size(this.ClientSize.Width, statusGroup.Top + okBtn.Height + 10);
                 return;
             }
             this.Text = "Edit Recording";
             if (entry.channel != null && channelSelect.Items.Contains(entry.channel)) channelSelect.SelectedItem = entry.channel;
-            startPicker.Value = entry.start;
-            endPicker.Value = entry.end;
+            setTime(startDatePicker, startTimePicker, entry.start);
+            setTime(endDatePicker, endTimePicker, entry.end);
             fileNameText.Text = entry.fileNameUserText;
             recurrenceSelect.SelectedItem = entry.recurrenceType;
             highPriorityCheck.Checked = entry.forceRecord;
@@ -87,6 +91,17 @@ namespace HDHR_VCR
             stationText.Text = entry.station;
             descriptionText.Text = entry.programDescription;
             updateRecStatusDisplay();
+        }
+
+        private static void setTime(DateTimePicker datePicker, DateTimePicker timePicker, DateTime time)
+        {
+            datePicker.Value = time.Date;
+            timePicker.Value = time;
+        }
+
+        private static DateTime getTime(DateTimePicker datePicker, DateTimePicker timePicker)
+        {
+            return datePicker.Value.Date + timePicker.Value.TimeOfDay;
         }
 
         /// <summary>
@@ -108,7 +123,7 @@ namespace HDHR_VCR
                 MessageBox.Show("Please choose a channel.", "New Recording", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
-            if (endPicker.Value <= startPicker.Value)
+            if (getTime(endDatePicker, endTimePicker) <= getTime(startDatePicker, startTimePicker))
             {
                 MessageBox.Show("The end must be after the start.", "New Recording", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
@@ -119,8 +134,8 @@ namespace HDHR_VCR
                 entry.parentForm = parentForm;
             }
             entry.channel = (program)channelSelect.SelectedItem;
-            entry.start = startPicker.Value;
-            entry.end = endPicker.Value;
+            entry.start = getTime(startDatePicker, startTimePicker);
+            entry.end = getTime(endDatePicker, endTimePicker);
             entry.fileNameUserText = fileNameText.Text;
             entry.recurrenceType = (recurrenceTypes)recurrenceSelect.SelectedItem;
             entry.forceRecord = highPriorityCheck.Checked;
@@ -154,9 +169,11 @@ namespace HDHR_VCR
             this.channelLabel = new System.Windows.Forms.Label();
             this.channelSelect = new System.Windows.Forms.ComboBox();
             this.startLabel = new System.Windows.Forms.Label();
-            this.startPicker = new System.Windows.Forms.DateTimePicker();
+            this.startDatePicker = new System.Windows.Forms.DateTimePicker();
+            this.startTimePicker = new System.Windows.Forms.DateTimePicker();
             this.endLabel = new System.Windows.Forms.Label();
-            this.endPicker = new System.Windows.Forms.DateTimePicker();
+            this.endDatePicker = new System.Windows.Forms.DateTimePicker();
+            this.endTimePicker = new System.Windows.Forms.DateTimePicker();
             this.fileNameLabel = new System.Windows.Forms.Label();
             this.fileNameText = new System.Windows.Forms.TextBox();
             this.recurrenceLabel = new System.Windows.Forms.Label();
@@ -200,14 +217,22 @@ namespace HDHR_VCR
             this.startLabel.Name = "startLabel";
             this.startLabel.Text = "Start:";
             // 
-            // startPicker
+            // startDatePicker
             // 
-            this.startPicker.CustomFormat = "yyyy-MM-dd  HH:mm";
-            this.startPicker.Format = System.Windows.Forms.DateTimePickerFormat.Custom;
-            this.startPicker.Location = new System.Drawing.Point(100, 39);
-            this.startPicker.Name = "startPicker";
-            this.startPicker.Size = new System.Drawing.Size(150, 20);
-            this.startPicker.TabIndex = 1;
+            this.startDatePicker.Format = System.Windows.Forms.DateTimePickerFormat.Short;
+            this.startDatePicker.Location = new System.Drawing.Point(100, 39);
+            this.startDatePicker.Name = "startDatePicker";
+            this.startDatePicker.Size = new System.Drawing.Size(110, 20);
+            this.startDatePicker.TabIndex = 1;
+            // 
+            // startTimePicker
+            // 
+            this.startTimePicker.Format = System.Windows.Forms.DateTimePickerFormat.Time;
+            this.startTimePicker.Location = new System.Drawing.Point(215, 39);
+            this.startTimePicker.Name = "startTimePicker";
+            this.startTimePicker.ShowUpDown = true;
+            this.startTimePicker.Size = new System.Drawing.Size(90, 20);
+            this.startTimePicker.TabIndex = 1;
             // 
             // endLabel
             // 
@@ -216,14 +241,22 @@ namespace HDHR_VCR
             this.endLabel.Name = "endLabel";
             this.endLabel.Text = "End:";
             // 
-            // endPicker
+            // endDatePicker
             // 
-            this.endPicker.CustomFormat = "yyyy-MM-dd  HH:mm";
-            this.endPicker.Format = System.Windows.Forms.DateTimePickerFormat.Custom;
-            this.endPicker.Location = new System.Drawing.Point(100, 65);
-            this.endPicker.Name = "endPicker";
-            this.endPicker.Size = new System.Drawing.Size(150, 20);
-            this.endPicker.TabIndex = 2;
+            this.endDatePicker.Format = System.Windows.Forms.DateTimePickerFormat.Short;
+            this.endDatePicker.Location = new System.Drawing.Point(100, 65);
+            this.endDatePicker.Name = "endDatePicker";
+            this.endDatePicker.Size = new System.Drawing.Size(110, 20);
+            this.endDatePicker.TabIndex = 2;
+            // 
+            // endTimePicker
+            // 
+            this.endTimePicker.Format = System.Windows.Forms.DateTimePickerFormat.Time;
+            this.endTimePicker.Location = new System.Drawing.Point(215, 65);
+            this.endTimePicker.Name = "endTimePicker";
+            this.endTimePicker.ShowUpDown = true;
+            this.endTimePicker.Size = new System.Drawing.Size(90, 20);
+            this.endTimePicker.TabIndex = 2;
             // 
             // fileNameLabel
             // 
@@ -260,7 +293,7 @@ namespace HDHR_VCR
             this.highPriorityCheck.Location = new System.Drawing.Point(270, 119);
             this.highPriorityCheck.Name = "highPriorityCheck";
             this.highPriorityCheck.TabIndex = 5;
-            this.highPriorityCheck.Text = "High priority (take the oldest tuner if none is free)";
+            this.highPriorityCheck.Text = "High priority";
             // 
             // titleLabel
             // 
@@ -348,6 +381,7 @@ namespace HDHR_VCR
             // 
             // okBtn
             // 
+            this.okBtn.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
             this.okBtn.Location = new System.Drawing.Point(344, 507);
             this.okBtn.Name = "okBtn";
             this.okBtn.Size = new System.Drawing.Size(75, 23);
@@ -359,6 +393,7 @@ namespace HDHR_VCR
             // cancelBtn
             // 
             this.cancelBtn.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.cancelBtn.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
             this.cancelBtn.Location = new System.Drawing.Point(425, 507);
             this.cancelBtn.Name = "cancelBtn";
             this.cancelBtn.Size = new System.Drawing.Size(75, 23);
@@ -377,9 +412,11 @@ namespace HDHR_VCR
             this.Controls.Add(this.channelLabel);
             this.Controls.Add(this.channelSelect);
             this.Controls.Add(this.startLabel);
-            this.Controls.Add(this.startPicker);
+            this.Controls.Add(this.startDatePicker);
+            this.Controls.Add(this.startTimePicker);
             this.Controls.Add(this.endLabel);
-            this.Controls.Add(this.endPicker);
+            this.Controls.Add(this.endDatePicker);
+            this.Controls.Add(this.endTimePicker);
             this.Controls.Add(this.fileNameLabel);
             this.Controls.Add(this.fileNameText);
             this.Controls.Add(this.recurrenceLabel);
