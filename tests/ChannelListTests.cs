@@ -10,64 +10,56 @@ namespace HDHR_VCR.Tests
         [Fact]
         public void ScanListsEveryProgramFoundOnTheTunersOfBothDevices()
         {
-            UI.Run(() =>
+            RunningProgram.With(program =>
             {
-                using (RunningProgram program = new RunningProgram())
-                {
-                    program.Scan();
-                    Assert.Contains("SCAN OUTPUT FOR DEVICE:1020BEEF", File.ReadAllText("scanOutput.txt"));
-                    program[] programs = program.form.curProgramList.programs.Values.Cast<program>().ToArray();
-                    Assert.Equal(new[] { "14.3 - 7.1 KABC", "14.4 - 7.2 KABC-WX", "22.1 - 11.1 KTTV", "22.2 - 11.2 MOVIES", "33.1 - 28.1 KCET" },
-                        programs.Select(p => p.ToString()));
-                    Assert.All(programs, p => Assert.Equal(4, p.foundOnTuners.Count));
-                    Assert.Equal(new[] { "22.2 - 11.2 MOVIES" }, programs.Where(p => p.flagEncrypted).Select(p => p.ToString()));
-                    Assert.StartsWith("Saved channel list has info for 2 devices, 5 total channels.",
-                        UI.Get<TextBox>(program.form, "channelListInfo").Text);
-                }
+                Assert.Contains("SCAN OUTPUT FOR DEVICE:1020BEEF", File.ReadAllText("scanOutput.txt"));
+                program[] programs = program.form.curProgramList.programs.Values.Cast<program>().ToArray();
+                Assert.Equal(new[] { "14.3 - 7.1 KABC", "14.4 - 7.2 KABC-WX", "22.1 - 11.1 KTTV", "22.2 - 11.2 MOVIES", "33.1 - 28.1 KCET" },
+                    programs.Select(p => p.ToString()));
+                Assert.All(programs, p => Assert.Equal(4, p.foundOnTuners.Count));
+                Assert.Equal(new[] { "22.2 - 11.2 MOVIES" }, programs.Where(p => p.flagEncrypted).Select(p => p.ToString()));
+                Assert.StartsWith("Saved channel list has info for 2 devices, 5 total channels.",
+                    UI.Get<TextBox>(program.form, "channelListInfo").Text);
             });
         }
 
         [Fact]
         public void AnEditedChannelIsSavedAndKeptAfterARestart()
         {
-            UI.Run(() =>
+            RunningProgram.With(program =>
             {
-                using (RunningProgram program = new RunningProgram())
+                UI.WhenShown(f => f is channelList, dialog =>
                 {
-                    program.Scan();
-                    UI.WhenShown(f => f is channelList, dialog =>
-                    {
-                        ListView list = UI.Control<ListView>(dialog, "programsDisplay");
-                        list.Items[1].Selected = true;
-                        UI.Control<NumericUpDown>(dialog, "majorEdit").Value = 9;
-                        UI.Control<NumericUpDown>(dialog, "minorEdit").Value = 3;
-                        UI.Control<TextBox>(dialog, "descriptionEdit").Text = "Weather";
-                        UI.Control<CheckBox>(dialog, "hiddenCheck").Checked = true;
-                        UI.Control<Button>(dialog, "saveBtn").PerformClick();
-                        dialog.Close();
-                    });
-                    UI.Call(program.form, "chanListUpdate_Click", program.form, System.EventArgs.Empty);
+                    ListView list = UI.Control<ListView>(dialog, "programsDisplay");
+                    list.Items[1].Selected = true;
+                    UI.Control<NumericUpDown>(dialog, "majorEdit").Value = 9;
+                    UI.Control<NumericUpDown>(dialog, "minorEdit").Value = 3;
+                    UI.Control<TextBox>(dialog, "descriptionEdit").Text = "Weather";
+                    UI.Control<CheckBox>(dialog, "hiddenCheck").Checked = true;
+                    UI.Control<Button>(dialog, "saveBtn").PerformClick();
+                    dialog.Close();
+                });
+                UI.Call(program.form, "chanListUpdate_Click", program.form, System.EventArgs.Empty);
 
-                    program.Quit();
-                    program.Start();
-                    program edited = program.form.curProgramList.programs.Values.Cast<program>().ElementAt(1);
-                    Assert.Equal("14.4 - Weather", edited.ToString());
-                    Assert.Equal(9, edited.virtualNum);
-                    Assert.Equal(3, edited.virtualProgramNum);
-                    Assert.True(edited.flagHidden);
-                    Assert.Null(program.Channel("9.3"));
+                program.Quit();
+                program.Start();
+                program edited = program.form.curProgramList.programs.Values.Cast<program>().ElementAt(1);
+                Assert.Equal("14.4 - Weather", edited.ToString());
+                Assert.Equal(9, edited.virtualNum);
+                Assert.Equal(3, edited.virtualProgramNum);
+                Assert.True(edited.flagHidden);
+                Assert.Null(program.Channel("9.3"));
 
-                    object[] offered = null;
-                    UI.WhenShown(f => f is addRecForm, dialog =>
-                    {
-                        offered = UI.Control<ComboBox>(dialog, "channelSelect").Items.Cast<object>().ToArray();
-                        dialog.Close();
-                    });
-                    UI.Call(program.form, "newRecBtn_Click", program.form, System.EventArgs.Empty);
-                    Assert.True(UI.WaitFor(() => offered != null));
-                    Assert.Equal(4, offered.Length);
-                    Assert.DoesNotContain(edited, offered);
-                }
+                object[] offered = null;
+                UI.WhenShown(f => f is addRecForm, dialog =>
+                {
+                    offered = UI.Control<ComboBox>(dialog, "channelSelect").Items.Cast<object>().ToArray();
+                    dialog.Close();
+                });
+                UI.Call(program.form, "newRecBtn_Click", program.form, System.EventArgs.Empty);
+                Assert.True(UI.WaitFor(() => offered != null));
+                Assert.Equal(4, offered.Length);
+                Assert.DoesNotContain(edited, offered);
             });
         }
     }

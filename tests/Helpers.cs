@@ -148,6 +148,39 @@ namespace HDHR_VCR.Tests
             Start();
         }
 
+        /// <summary>
+        /// runs a test on the UI thread with the program started in a fresh folder and its
+        /// channels scanned
+        /// </summary>
+        public static void With(Action<RunningProgram> test, string settingsText = null)
+        {
+            UI.Run(() =>
+            {
+                using (RunningProgram program = new RunningProgram(settingsText))
+                {
+                    program.Scan();
+                    test(program);
+                }
+            });
+        }
+
+        /// <summary>
+        /// schedules a recording as the recording dialog does
+        /// </summary>
+        public recInfo Schedule(string channel, DateTime start, DateTime end, recurrenceTypes recurrence = recurrenceTypes.OneTimeOnly)
+        {
+            recInfo entry = new recInfo();
+            entry.parentForm = form;
+            entry.channel = Channel(channel);
+            entry.start = start;
+            entry.end = end;
+            entry.recurrenceType = recurrence;
+            entry.fileNameUserText = form.currentSettings.defaultFileName;
+            entry.translateFileName();
+            form.saveRec(entry);
+            return entry;
+        }
+
         public void Start()
         {
             form = new mainForm();
@@ -167,9 +200,17 @@ namespace HDHR_VCR.Tests
         public ListView Recordings { get { return UI.Get<ListView>(form, "recordingsDisplay"); } }
         public ListView Tuners { get { return UI.Get<ListView>(form, "tunersDisplay"); } }
 
+        /// <summary>
+        /// runs the stand-in device tool as a user would from a shell
+        /// </summary>
         public static string Tool(string args)
         {
-            System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("mono", "\"" + ToolFolder + "hdhomerun_config.exe\" " + args);
+            return Run("mono", "\"" + ToolFolder + "hdhomerun_config.exe\" " + args);
+        }
+
+        public static string Run(string command, string args)
+        {
+            System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo(command, args);
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
             using (System.Diagnostics.Process tool = System.Diagnostics.Process.Start(start))
@@ -205,6 +246,8 @@ namespace HDHR_VCR.Tests
         {
             UI.Call(form, "quitBtn_Click", form, EventArgs.Empty);
             form.Dispose();
+            //the windows go away as their messages are handled
+            UI.WaitFor(() => false, 0.5);
         }
 
         public void Dispose()

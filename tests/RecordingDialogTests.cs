@@ -20,92 +20,74 @@ namespace HDHR_VCR.Tests
         [Fact]
         public void NewRecordingAddsARowAndSavesIt()
         {
-            UI.Run(() =>
+            RunningProgram.With(program =>
             {
-                using (RunningProgram program = new RunningProgram())
+                DateTime start = DateTime.Today.AddDays(1).AddHours(20);
+                UI.WhenShown(f => f is addRecForm, dialog =>
                 {
-                    program.Scan();
-                    DateTime start = DateTime.Today.AddDays(1).AddHours(20);
-                    UI.WhenShown(f => f is addRecForm, dialog =>
-                    {
-                        Fill(dialog, program.Channel("11.1"), start, start.AddHours(1));
-                        UI.Control<TextBox>(dialog, "titleText").Text = "News";
-                        UI.Control<Button>(dialog, "okBtn").PerformClick();
-                    });
-                    UI.Call(program.form, "newRecBtn_Click", program.form, EventArgs.Empty);
-                    Assert.True(UI.WaitFor(() => program.Recordings.Items.Count == 1));
+                    Fill(dialog, program.Channel("11.1"), start, start.AddHours(1));
+                    UI.Control<TextBox>(dialog, "titleText").Text = "News";
+                    UI.Control<Button>(dialog, "okBtn").PerformClick();
+                });
+                UI.Call(program.form, "newRecBtn_Click", program.form, EventArgs.Empty);
+                Assert.True(UI.WaitFor(() => program.Recordings.Items.Count == 1));
 
-                    recInfo entry = (recInfo)program.Recordings.Items[0].Tag;
-                    Assert.Equal(start, entry.start);
-                    Assert.Equal("News", entry.title);
-                    Assert.Equal("22.1 - 11.1 KTTV", program.Recordings.Items[0].SubItems[2].Text);
-                    Assert.Equal(program.form.currentSettings.defaultFileName, entry.fileNameUserText);
-                    Assert.True(UI.WaitFor(() => File.Exists("recordings.ini") && File.ReadAllText("recordings.ini").Contains("Channel:22.1 - 11.1 KTTV`")));
-                }
+                recInfo entry = (recInfo)program.Recordings.Items[0].Tag;
+                Assert.Equal(start, entry.start);
+                Assert.Equal("News", entry.title);
+                Assert.Equal("22.1 - 11.1 KTTV", program.Recordings.Items[0].SubItems[2].Text);
+                Assert.Equal(program.form.currentSettings.defaultFileName, entry.fileNameUserText);
+                Assert.True(UI.WaitFor(() => File.Exists("recordings.ini") && File.ReadAllText("recordings.ini").Contains("Channel:22.1 - 11.1 KTTV`")));
             });
         }
 
         [Fact]
         public void EditShowsTheEntryAndChangesItsEnd()
         {
-            UI.Run(() =>
+            RunningProgram.With(program =>
             {
-                using (RunningProgram program = new RunningProgram())
+                DateTime start = DateTime.Today.AddDays(2).AddHours(9);
+                recInfo entry = program.Schedule("28.1", start, start.AddMinutes(30));
+                program.Recordings.Items[0].Selected = true;
+
+                object shownChannel = null;
+                DateTime newEnd = entry.start.AddMinutes(90);
+                UI.WhenShown(f => f is addRecForm, dialog =>
                 {
-                    program.Scan();
-                    recInfo entry = new recInfo();
-                    entry.parentForm = program.form;
-                    entry.channel = program.Channel("28.1");
-                    entry.start = DateTime.Today.AddDays(2).AddHours(9);
-                    entry.end = entry.start.AddMinutes(30);
-                    entry.fileNameUserText = "%CHANNEL%.ts";
-                    entry.translateFileName();
-                    program.form.saveRec(entry);
-                    program.Recordings.Items[0].Selected = true;
+                    shownChannel = UI.Control<ComboBox>(dialog, "channelSelect").SelectedItem;
+                    Fill(dialog, null, entry.start, newEnd);
+                    UI.Control<Button>(dialog, "okBtn").PerformClick();
+                });
+                UI.Call(program.form, "editSelBtn_Click", program.form, EventArgs.Empty);
 
-                    object shownChannel = null;
-                    DateTime newEnd = entry.start.AddMinutes(90);
-                    UI.WhenShown(f => f is addRecForm, dialog =>
-                    {
-                        shownChannel = UI.Control<ComboBox>(dialog, "channelSelect").SelectedItem;
-                        Fill(dialog, null, entry.start, newEnd);
-                        UI.Control<Button>(dialog, "okBtn").PerformClick();
-                    });
-                    UI.Call(program.form, "editSelBtn_Click", program.form, EventArgs.Empty);
-
-                    Assert.Same(entry.channel, shownChannel);
-                    Assert.Equal(newEnd, entry.end);
-                    Assert.Equal(newEnd.ToShortTimeString(), program.Recordings.Items[0].SubItems[1].Text);
-                    Assert.Single(program.Recordings.Items);
-                }
+                Assert.Same(entry.channel, shownChannel);
+                Assert.Equal(newEnd, entry.end);
+                Assert.Equal(newEnd.ToShortTimeString(), program.Recordings.Items[0].SubItems[1].Text);
+                Assert.Single(program.Recordings.Items);
             });
         }
 
         [Fact]
         public void OkIsRefusedWithoutAChannelOrWithTheEndBeforeTheStart()
         {
-            UI.Run(() =>
+            RunningProgram.With(program =>
             {
-                using (RunningProgram program = new RunningProgram())
+                Func<string> noChannel = null, endFirst = null;
+                UI.WhenShown(f => f is addRecForm, dialog =>
                 {
-                    program.Scan();
-                    Func<string> noChannel = null, endFirst = null;
-                    UI.WhenShown(f => f is addRecForm, dialog =>
-                    {
-                        noChannel = UI.AnswerMessageBox("OK");
-                        UI.Control<Button>(dialog, "okBtn").PerformClick();
-                        Fill(dialog, program.Channel("7.1"), DateTime.Now.AddHours(2), DateTime.Now.AddHours(1));
-                        endFirst = UI.AnswerMessageBox("OK");
-                        UI.Control<Button>(dialog, "okBtn").PerformClick();
-                        dialog.Close();
-                    });
-                    UI.Call(program.form, "newRecBtn_Click", program.form, EventArgs.Empty);
-                    Assert.True(UI.WaitFor(() => endFirst != null && endFirst() != null));
-                    Assert.Equal("Please choose a channel.", noChannel());
-                    Assert.Equal("The end must be after the start.", endFirst());
-                    Assert.Empty(program.Recordings.Items);
-                    Assert.Empty(program.form.recordings);
-                }
+                    noChannel = UI.AnswerMessageBox("OK");
+                    UI.Control<Button>(dialog, "okBtn").PerformClick();
+                    Fill(dialog, program.Channel("7.1"), DateTime.Now.AddHours(2), DateTime.Now.AddHours(1));
+                    endFirst = UI.AnswerMessageBox("OK");
+                    UI.Control<Button>(dialog, "okBtn").PerformClick();
+                    dialog.Close();
+                });
+                UI.Call(program.form, "newRecBtn_Click", program.form, EventArgs.Empty);
+                Assert.True(UI.WaitFor(() => endFirst != null && endFirst() != null));
+                Assert.Equal("Please choose a channel.", noChannel());
+                Assert.Equal("The end must be after the start.", endFirst());
+                Assert.Empty(program.Recordings.Items);
+                Assert.Empty(program.form.recordings);
             });
         }
     }

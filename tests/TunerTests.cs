@@ -15,71 +15,59 @@ namespace HDHR_VCR.Tests
         [Fact]
         public void RefreshShowsAChannelTunedFromAShell()
         {
-            UI.Run(() =>
+            RunningProgram.With(program =>
             {
-                using (RunningProgram program = new RunningProgram())
-                {
-                    RunningProgram.Tool("1010CAFE set /tuner1/channel auto:473000000");
-                    UI.Key(program.form, "tunersDisplay_KeyDown", Keys.F5);
-                    Assert.StartsWith("ch=auto:473000000 lock=8vsb", Status(program, 1));
-                    Assert.StartsWith("ch=none ", Status(program, 0));
-                }
+                RunningProgram.Tool("1010CAFE set /tuner1/channel auto:473000000");
+                UI.Key(program.form, "tunersDisplay_KeyDown", Keys.F5);
+                Assert.StartsWith("ch=auto:473000000 lock=8vsb", Status(program, 1));
+                Assert.StartsWith("ch=none ", Status(program, 0));
             });
         }
 
         [Fact]
         public void DoubleClickFreesTheTunerOnlyWhenConfirmed()
         {
-            UI.Run(() =>
+            RunningProgram.With(program =>
             {
-                using (RunningProgram program = new RunningProgram())
-                {
-                    RunningProgram.Tool("1020BEEF set /tuner0/channel auto:521000000");
-                    program.Tuners.Items[2].Selected = true;
+                RunningProgram.Tool("1020BEEF set /tuner0/channel auto:521000000");
+                program.Tuners.Items[2].Selected = true;
 
-                    UI.AnswerMessageBox("No");
-                    UI.Call(program.form, "tunersDisplay_DoubleClick", program.form, EventArgs.Empty);
-                    Assert.StartsWith("ch=auto:521000000", RunningProgram.Tool("1020BEEF get /tuner0/status"));
+                UI.AnswerMessageBox("No");
+                UI.Call(program.form, "tunersDisplay_DoubleClick", program.form, EventArgs.Empty);
+                Assert.StartsWith("ch=auto:521000000", RunningProgram.Tool("1020BEEF get /tuner0/status"));
 
-                    Func<string> question = UI.AnswerMessageBox("Yes");
-                    UI.Call(program.form, "tunersDisplay_DoubleClick", program.form, EventArgs.Empty);
-                    Assert.Contains("interrupt", question());
-                    Assert.StartsWith("ch=none ", RunningProgram.Tool("1020BEEF get /tuner0/status"));
-                    Assert.StartsWith("ch=none ", Status(program, 2));
-                }
+                Func<string> question = UI.AnswerMessageBox("Yes");
+                UI.Call(program.form, "tunersDisplay_DoubleClick", program.form, EventArgs.Empty);
+                Assert.Contains("interrupt", question());
+                Assert.StartsWith("ch=none ", RunningProgram.Tool("1020BEEF get /tuner0/status"));
+                Assert.StartsWith("ch=none ", Status(program, 2));
             });
         }
 
         [Fact]
         public void AToolThatCannotRunIsLoggedInsteadOfCrashing()
         {
-            UI.Run(() =>
+            RunningProgram.With(program =>
             {
-                using (RunningProgram program = new RunningProgram())
-                {
-                    program.form.currentSettings.setHDHRPath(program.folder + "/missing/hdhomerun_config.exe");
-                    UI.Key(program.form, "tunersDisplay_KeyDown", Keys.F5);
-                    Assert.StartsWith("ERROR:", Status(program, 0));
-                    string log = RunningProgram.Log(program.form);
-                    Assert.Contains("ERROR: Could not run hdhomerun_config", log);
-                    Assert.Contains("ERROR: Bad device info when trying to discover tuners", log);
-                }
+                program.form.currentSettings.setHDHRPath(program.folder + "/missing/hdhomerun_config.exe");
+                UI.Key(program.form, "tunersDisplay_KeyDown", Keys.F5);
+                Assert.StartsWith("ERROR:", Status(program, 0));
+                string log = RunningProgram.Log(program.form);
+                Assert.Contains("ERROR: Could not run hdhomerun_config", log);
+                Assert.Contains("ERROR: Bad device info when trying to discover tuners", log);
             });
         }
 
         [Fact]
         public void DeviceDebugInfoComesFromTheDevice()
         {
-            UI.Run(() =>
+            RunningProgram.With(program =>
             {
-                using (RunningProgram program = new RunningProgram())
-                {
-                    RunningProgram.Tool("1010CAFE set /tuner0/channel auto:587000000");
-                    string info = program.form.getDeviceDebugInfo("1010CAFE");
-                    Assert.Contains("t0: ch=auto:587000000", info);
-                    Assert.Contains("t1: ch=none", info);
-                    Assert.StartsWith("ERROR:", program.form.getDeviceDebugInfo("FFFFFFFF"));
-                }
+                RunningProgram.Tool("1010CAFE set /tuner0/channel auto:587000000");
+                string info = program.form.getDeviceDebugInfo("1010CAFE");
+                Assert.Contains("t0: ch=auto:587000000", info);
+                Assert.Contains("t1: ch=none", info);
+                Assert.StartsWith("ERROR:", program.form.getDeviceDebugInfo("FFFFFFFF"));
             });
         }
     }
