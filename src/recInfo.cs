@@ -231,7 +231,6 @@ namespace HDHR_VCR
         {
             if (status != statusTypes.Recording) return;
             closeOut();
-            status = statusTypes.Finished;
             addToLog("Recording stopped.");
             addToLog(tunerStats.getStatsString());
             if (parentForm.currentSettings.saveMetadata)
