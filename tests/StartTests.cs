@@ -64,6 +64,7 @@ namespace HDHR_VCR.Tests
                     program.WaitForExit();
                 }
             }
+            Directory.Delete(folder, true);
         }
 
         [Fact]
@@ -88,6 +89,8 @@ namespace HDHR_VCR.Tests
             finally
             {
                 running.Kill();
+                running.WaitForExit();
+                Directory.Delete(folder, true);
             }
         }
     }
