@@ -840,7 +840,7 @@ namespace HDHR_VCR
                 recordingInfo.updateDisplay();
                 recordingsDisplay.Items.Add(recordingInfo.displayItem);
             } else {
-                recInfo existingEntry = (recInfo)recordings[recordingInfo.recID];
+                recInfo existingEntry = (recInfo)recordings[(object)recordingInfo.recID];
                 existingEntry = recordingInfo;
                 existingEntry.updateDisplay();
             }
@@ -1255,7 +1255,7 @@ namespace HDHR_VCR
             }
             this.recordingsDisplay.BeginUpdate();
             foreach (int x in toBeRemovedRecIDs) {
-                recInfo curEntry = (recInfo)this.recordings[x];
+                recInfo curEntry = (recInfo)this.recordings[(object)x];
                 curEntry.closeOut();
                 this.recordingsDisplay.Items.Remove(curEntry.displayItem);
                 this.recordings.Remove(x);

@@ -68,6 +68,39 @@ namespace HDHR_VCR.Tests
         }
 
         [Fact]
+        public void EditAndDeleteFindTheirEntriesAfterADeletion()
+        {
+            RunningProgram.With(program =>
+            {
+                DateTime start = DateTime.Today.AddDays(3).AddHours(9);
+                recInfo[] entries = Enumerable.Range(0, 4).Select(day => program.Schedule("28.1", start.AddDays(day), start.AddDays(day).AddMinutes(30))).ToArray();
+                entries[0].displayItem.Selected = true;
+                UI.Key(program.form, "recordingsDisplay_KeyDown", Keys.Delete);
+
+                entries[3].displayItem.Selected = true;
+                Exception failure = null;
+                DateTime newEnd = entries[3].start.AddMinutes(90);
+                UI.WhenShown(f => f is addRecForm, dialog =>
+                {
+                    Fill(dialog, null, entries[3].start, newEnd);
+                    try { UI.Control<Button>(dialog, "okBtn").PerformClick(); }
+                    catch (Exception e) { failure = e; dialog.Close(); }
+                });
+                UI.Call(program.form, "recordingsDisplay_DoubleClick", program.form, EventArgs.Empty);
+                Assert.Null(failure);
+                Assert.Equal(newEnd.ToShortTimeString(), entries[3].displayItem.SubItems[1].Text);
+
+                entries[3].displayItem.Selected = false;
+                entries[1].displayItem.Selected = entries[2].displayItem.Selected = true;
+                UI.Key(program.form, "recordingsDisplay_KeyDown", Keys.Delete);
+                Assert.Equal(new[] { entries[3] }, program.Recordings.Items.Cast<ListViewItem>().Select(row => row.Tag));
+                Assert.Equal(new[] { entries[3] }, program.form.recordings.Values.Cast<recInfo>());
+                Assert.True(UI.WaitFor(() => File.Exists("recordings.ini") && File.ReadAllLines("recordings.ini").Length == 1));
+                Assert.Contains("End Time:" + newEnd.ToString("yyyy-MM-dd HH:mm:ss") + "`", File.ReadAllText("recordings.ini"));
+            });
+        }
+
+        [Fact]
         public void OkIsRefusedWithoutAChannelOrWithTheEndBeforeTheStart()
         {
             RunningProgram.With(program =>
