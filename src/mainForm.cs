@@ -1742,7 +1742,7 @@ namespace HDHR_VCR
                 string receivedCommand = pipeReader.ReadToEnd();
                 if (receivedCommand.Trim().Length == 0) {
                     // Request to show window.
-                    this.showMainForm();
+                    this.Invoke(new MethodInvoker(this.showMainForm));
                 }
                 else {
                     var handleCommandLine = new processCommandLineCallBack(this.processCommandLine);

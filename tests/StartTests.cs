@@ -67,20 +67,30 @@ namespace HDHR_VCR.Tests
             Directory.Delete(folder, true);
         }
 
+        static void SendThroughThePipe(string message)
+        {
+            using (NamedPipeClientStream client = new NamedPipeClientStream(".", "HDHR-VCR.CommPipe.ht8x3lRLETYauOHMIJHFg06m", PipeDirection.Out))
+            {
+                client.Connect(10000);
+                StreamWriter writer = new StreamWriter(client);
+                writer.Write(message);
+                writer.Flush();
+            }
+        }
+
         [Fact]
-        public void ACommandLineSentThroughThePipeIsRun()
+        public void TheEmptyMessageShowsTheHiddenWindowAndACommandLineAfterItIsRun()
         {
             string folder = Path.Combine(Path.GetTempPath(), "hdhr-pipe-" + Guid.NewGuid().ToString("N"));
-            Process running = StartCopy(folder, "");
+            Process running = StartCopy(folder, "-starthidden");
             try
             {
-                using (NamedPipeClientStream client = new NamedPipeClientStream(".", "HDHR-VCR.CommPipe.ht8x3lRLETYauOHMIJHFg06m", PipeDirection.Out))
-                {
-                    client.Connect(10000);
-                    StreamWriter writer = new StreamWriter(client);
-                    writer.Write("-addRecording Status:0`User Filename:%DATE%.ts`Start Time:2030-01-05 19:30:00`End Time:2030-01-05 20:00:00`Title:Sent Through The Pipe`");
-                    writer.Flush();
-                }
+                Assert.Empty(VisibleMainWindows());
+                SendThroughThePipe("");
+                for (int i = 0; i < 100 && !VisibleMainWindows().Any(); i++) Thread.Sleep(100);
+                Assert.NotEmpty(VisibleMainWindows());
+
+                SendThroughThePipe("-addRecording Status:0`User Filename:%DATE%.ts`Start Time:2030-01-05 19:30:00`End Time:2030-01-05 20:00:00`Title:Sent Through The Pipe`");
                 string list = Path.Combine(folder, "recordings.ini");
                 for (int i = 0; i < 150 && !(File.Exists(list) && File.ReadAllText(list).Contains("Title:Sent Through The Pipe`")); i++) Thread.Sleep(100);
                 Assert.Contains("Title:Sent Through The Pipe`", File.ReadAllText(list));
