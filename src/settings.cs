@@ -286,7 +286,6 @@ namespace HDHR_VCR
             // okBtn
             // 
             this.okBtn.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this.okBtn.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.okBtn.Location = new System.Drawing.Point(313, 403);
             this.okBtn.Name = "okBtn";
             this.okBtn.Size = new System.Drawing.Size(67, 23);

@@ -59,12 +59,14 @@ namespace HDHR_VCR.Tests
             RunningProgram.With(program =>
             {
                 bool stayedOpen = false;
-                InSettings(program, dialog =>
+                UI.WhenShown(f => f is settingsForm, dialog =>
                 {
                     UI.Control<TextBox>(dialog, "HDHRPathText").Text = "/nowhere/hdhomerun_config.exe";
                     UI.Control<Button>(dialog, "okBtn").PerformClick();
-                    stayedOpen = dialog.Visible;
-                }, "cancleBtn");
+                    //the dialog's next message comes after its modal loop has acted on the click
+                    UI.WhenShown(f => f == dialog, open => { stayedOpen = true; open.Close(); });
+                });
+                UI.Call(program.form, "settingsBtn_Click", program.form, EventArgs.Empty);
                 Assert.True(stayedOpen);
                 Assert.Contains("Invalid path to hdhomerun_config.exe", RunningProgram.Log(program.form));
                 Assert.Equal(RunningProgram.ToolFolder + "hdhomerun_config.exe", program.form.currentSettings.getHRHRPath());
