@@ -1547,7 +1547,8 @@ namespace HDHR_VCR
             int numPrograms = 0;
             try {
                 using (XmlReader reader = XmlReader.Create(new System.IO.StreamReader(fileName))) {
-                    while (reader.Read()) {
+                    // ReadOuterXml() already moves the reader past the program, so Read() only steps over other nodes.
+                    while (!reader.EOF) {
                         if (reader.NodeType == XmlNodeType.Element && reader.Name == "program") {
                             recInfo recordingInfo = new recInfo();
                             recordingInfo.parentForm = this;
@@ -1558,6 +1559,9 @@ namespace HDHR_VCR
                             this.recordings.Add(recordingInfo.recID, recordingInfo);
                             recordingInfo.updateDisplay();
                             this.recordingsDisplay.Items.Add(recordingInfo.displayItem);
+                        }
+                        else {
+                            reader.Read();
                         }
                     }
                 }

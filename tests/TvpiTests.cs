@@ -102,7 +102,7 @@ namespace HDHR_VCR.Tests
         {
             RunningProgram.With(program =>
             {
-                File.WriteAllText("week.xml", "<tvpi>\n" + Program730 + "\n" + Program730.Replace(">7<", ">11<").Replace("20300105", "20300106") + "\n</tvpi>");
+                File.WriteAllText("week.xml", "<tvpi>" + Program730 + Program730.Replace(">7<", ">11<").Replace("20300105", "20300106") + "</tvpi>");
                 Assert.Equal(2, program.form.processXML(Path.Combine(program.folder, "week.xml")));
                 recInfo[] added = program.form.recordings.Values.Cast<recInfo>().ToArray();
                 Assert.Equal(new[] { 0, 1 }, added.Select(r => r.recID));
