@@ -196,10 +196,9 @@ namespace HDHR_VCR
             this.Visible = true;
             if (this.WindowState == FormWindowState.Minimized)
                 ShowWindow(this.Handle, 9);
-            // The attach-and-raise work runs on a separate thread, and stealFocus returns without
-            // waiting for it.
-            Thread thread_focus = new Thread(new ThreadStart(this.stealFocusReal));
-            thread_focus.Start();            
+            // The attach-and-raise work is queued to the thread that owns the window, the thread
+            // attached below, and stealFocus returns without waiting for it.
+            this.BeginInvoke(new MethodInvoker(this.stealFocusReal));
         }
         //callback for forcing a thread with GUI onto top of the stack
         private void stealFocusReal(){      
@@ -235,7 +234,8 @@ namespace HDHR_VCR
         private void debugForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Cancelling keeps the form alive, so entries can still be added and the window shown
-            // again later.
+            // again later. Only a close by the user is cancelled, so an exit or shutdown goes on.
+            if (e.CloseReason != CloseReason.UserClosing) return;
             this.Hide();
             e.Cancel = true;
         }
@@ -264,6 +264,7 @@ namespace HDHR_VCR
                     }
                 }
 
+                if (allSelectedText != "")
                     Clipboard.SetText(allSelectedText);
                 
             }

@@ -608,9 +608,10 @@ namespace HDHR_VCR
             debugLog = new debugForm(this);
             currentSettings = new settings(this);
             // Saves are debounced: saveRecordingList starts this one-shot 3-second timer, and
-            // writeRecordingList runs on a thread-pool thread when it elapses.
+            // writeRecordingList runs on the window's thread when it elapses.
             saveTimer = new System.Timers.Timer(3000);
             saveTimer.AutoReset = false;
+            saveTimer.SynchronizingObject = this;
             saveTimer.Elapsed += new ElapsedEventHandler(writeRecordingList);
             savingRecList = false;
             lastRecListSave = DateTime.Now;
@@ -1546,7 +1547,7 @@ namespace HDHR_VCR
             // Reads in the file, checks to see if it's something like a .tvpi or .xmltv file which can be parsed to see info:
             int numPrograms = 0;
             try {
-                using (XmlReader reader = XmlReader.Create(new System.IO.StreamReader(fileName))) {
+                using (XmlReader reader = XmlReader.Create(new System.IO.StreamReader(fileName), new XmlReaderSettings { CloseInput = true })) {
                     // ReadOuterXml() already moves the reader past the program, so Read() only steps over other nodes.
                     while (!reader.EOF) {
                         if (reader.NodeType == XmlNodeType.Element && reader.Name == "program") {
@@ -1633,7 +1634,7 @@ namespace HDHR_VCR
             try {
                 // Reads in the file, checks to see if it's something like a .tvpi file which can be parsed to see info:
 
-                using (XmlReader reader = XmlReader.Create(new System.IO.StreamReader(fileName))) {
+                using (XmlReader reader = XmlReader.Create(new System.IO.StreamReader(fileName), new XmlReaderSettings { CloseInput = true })) {
                     string date = "";
                     string startTime = "";
                     string endDate = "";

@@ -241,6 +241,7 @@ namespace HDHR_VCR
             //then read
             string curLine; string lastDescription; string curFrame; string curDeviceID;
             string sS; string sNQ; string sEQ;
+            StreamReader file = null;
             try
             {
                 // Header lines set the device ID, signal values, frame and description. Each later
@@ -256,7 +257,7 @@ namespace HDHR_VCR
                 int totalDevicesScanned = 0;
                 String dateTimeUpdated = finfo.LastWriteTime.ToShortDateString() + " " + finfo.LastWriteTime.ToShortTimeString();
                 // A missing file throws here and lands in the catch, which returns false.
-                StreamReader file = new StreamReader("scanOutput.txt");
+                file = new StreamReader("scanOutput.txt");
                 int totalsanned = 0;
                 
                 while ((curLine = file.ReadLine()) != null)
@@ -364,6 +365,7 @@ namespace HDHR_VCR
             catch (Exception e)
             {
                 // Programs added before the failure stay in the list.
+                if (file != null) file.Close();
                 channelStatus = "Unable to parse saved channel list. Needs manual update.";
                 parentForm.debugLog.add("WARNING: unable to read channel list (scanOut.txt). Try updating the channel list. ");
                 parentForm.debugLog.add(e.ToString());

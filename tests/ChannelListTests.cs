@@ -20,6 +20,12 @@ namespace HDHR_VCR.Tests
                 Assert.Equal(new[] { "22.2 - 11.2 MOVIES" }, programs.Where(p => p.flagEncrypted).Select(p => p.ToString()));
                 Assert.StartsWith("Saved channel list has info for 2 devices, 5 total channels.",
                     UI.Get<TextBox>(program.form, "channelListInfo").Text);
+
+                //a scan file that fails to parse is let go, so the next scan can write over it
+                File.WriteAllText("scanOutput.txt", "SCAN OUTPUT FOR DEVICE:1020BEEF\nLOCK: 8vsb (strong)\n");
+                Assert.False(program.form.curProgramList.readChannelListFromScanOut());
+                program.Scan();
+                Assert.Equal(5, program.form.curProgramList.programs.Count);
             });
         }
 

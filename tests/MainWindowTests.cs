@@ -139,6 +139,16 @@ namespace HDHR_VCR.Tests
                 string expected = string.Concat(new[] { log.Items[0], log.Items[2] }.Select(row =>
                     row.SubItems[0].Text + "\t" + row.SubItems[1].Text + Environment.NewLine));
                 Assert.Equal(expected, Clipboard.GetText());
+
+                log.SelectedItems.Clear();
+                UI.Key(program.form.debugLog, "log_KeyDown", Keys.Control | Keys.C);
+                Assert.Equal(expected, Clipboard.GetText());
+
+                program.form.debugLog.Close();
+                Assert.False(program.form.debugLog.Visible || program.form.debugLog.IsDisposed);
+                FormClosingEventArgs shutdown = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
+                UI.Call(program.form.debugLog, "debugForm_FormClosing", program.form.debugLog, shutdown);
+                Assert.False(shutdown.Cancel);
             });
         }
 

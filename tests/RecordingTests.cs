@@ -163,6 +163,10 @@ namespace HDHR_VCR.Tests
                 entry.forceRecord = true;
                 entry.addToLog("Checked by the test.");
                 program.form.saveRec(entry);
+                //the deferred save waits for the window's thread, which changes the list
+                System.Threading.Thread.Sleep(3500);
+                Assert.False(File.Exists("recordings.ini"));
+                Assert.True(UI.WaitFor(() => File.Exists("recordings.ini")));
                 program.Quit();
 
                 program.Start();
