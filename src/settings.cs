@@ -511,10 +511,10 @@ namespace HDHR_VCR
             pathToHDHR = "C:\\Program Files\\Silicondust\\HDHomeRun\\hdhomerun_config.exe";
             try
             {
-                // If the key or value is missing, the cast or the call on a null key throws and
+                // If the key or value is missing, the call on a null key or null value throws and
                 // the catch shows the exception, leaving pathToHDHR at the hard-coded default.
                 RegistryKey hdhrKey = Registry.LocalMachine.OpenSubKey(@"Software\Silicondust\HDHomeRun", false);
-                String tempPath = (String)hdhrKey.GetValue("InstallDir");
+                String tempPath = hdhrKey.GetValue("InstallDir").ToString();
                 // InstallDir is appended to directly, so it must end with a path separator for
                 // this to form a valid file path.
                 pathToHDHR = tempPath + "hdhomerun_config.exe";
@@ -603,12 +603,14 @@ namespace HDHR_VCR
                     // The autostart entry passes -starthidden so a Windows start launches the
                     // program hidden.
                     rkApp.SetValue("HDHR-VCR", "\"" + Application.ExecutablePath + "\" -starthidden", RegistryValueKind.String);
+                    rkApp.Close();
                 }
                 else
                 {
                     RegistryKey rkApp = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true);
                     // The false argument means a missing value is not an error.
                     rkApp.DeleteValue("HDHR-VCR", false);
+                    rkApp.Close();
                 }
                 if (associateTvpi)
                 {
@@ -616,15 +618,20 @@ namespace HDHR_VCR
                     // the program with -addFromTVPI.
                     RegistryKey key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\CLASSES\.tvpi", RegistryKeyPermissionCheck.ReadWriteSubTree);
                     key.SetValue("", "HDHR-VCR");
+                    key.Close();
 
                     key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\CLASSES\HDHR-VCR", RegistryKeyPermissionCheck.ReadWriteSubTree);
                     key.SetValue("", "HDHR-VCR File");
+                    key.Close();
                     key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\CLASSES\HDHR-VCR\shell", RegistryKeyPermissionCheck.ReadWriteSubTree);
                     key.SetValue("", "Open");
+                    key.Close();
                     key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\CLASSES\HDHR-VCR\shell\Open", RegistryKeyPermissionCheck.ReadWriteSubTree);
                     key.SetValue("", "&Open");
+                    key.Close();
                     key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\CLASSES\HDHR-VCR\shell\Open\command", RegistryKeyPermissionCheck.ReadWriteSubTree);
                     key.SetValue("", "\"" + Application.ExecutablePath + "\" -addFromTVPI \"%1\"");
+                    key.Close();
                 }
                 else
                 {
