@@ -24,28 +24,28 @@ namespace HDHR_VCR
             ListViewExtendedStyles styles;
             // Read the current extended styles and write them back with the new bits ORed in, so
             // other bits survive. Reading Handle creates the control's window if needed.
-            styles = (ListViewExtendedStyles)SendMessage(control.Handle, 4151, 0, 0);
+            styles = (ListViewExtendedStyles)SendMessage(control.Handle, (int)ListViewMessages.GetExtendedStyle, 0, 0);
             styles |= exStyle;
-            SendMessage(control.Handle, 4150, 0, (int)styles);
+            SendMessage(control.Handle, (int)ListViewMessages.SetExtendedStyle, 0, (int)styles);
         }
         //method allowing double buffer at more of a macro level
         public static void EnableDoubleBuffer(Control control)
         {
             ListViewExtendedStyles styles;
-            styles = (ListViewExtendedStyles)SendMessage(control.Handle, 4151, 0, 0);
+            styles = (ListViewExtendedStyles)SendMessage(control.Handle, (int)ListViewMessages.GetExtendedStyle, 0, 0);
             styles |= ListViewExtendedStyles.DoubleBuffer | ListViewExtendedStyles.BorderSelect;
-            SendMessage(control.Handle, 4150, 0, (int)styles);
+            SendMessage(control.Handle, (int)ListViewMessages.SetExtendedStyle, 0, (int)styles);
         }
         //and explicily turning double buffering OFF
         public static void DisableDoubleBuffer(Control control)
         {
             ListViewExtendedStyles styles;
-            styles = (ListViewExtendedStyles)SendMessage(control.Handle, 4151, 0, 0);
+            styles = (ListViewExtendedStyles)SendMessage(control.Handle, (int)ListViewMessages.GetExtendedStyle, 0, 0);
             // Subtracting the masked value clears the bit only when it is set, so it never borrows
             // from other bits.
             styles -= styles & ListViewExtendedStyles.DoubleBuffer;
             styles -= styles & ListViewExtendedStyles.BorderSelect;
-            SendMessage(control.Handle, 4150, 0, (int)styles);
+            SendMessage(control.Handle, (int)ListViewMessages.SetExtendedStyle, 0, (int)styles);
         }
     }
 }
