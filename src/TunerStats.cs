@@ -32,9 +32,9 @@ namespace HDHR_VCR
         {
             dataPoints = 0;
             // Minimums start high and maximums low so the first valid line replaces both.
-            ss[0] = this.snq[0] = this.seq[0] = this.bps[0] = this.pps[0] = (long)999000999;
-            ss[1] = this.snq[1] = this.seq[1] = this.bps[1] = this.pps[1] = (long)0;
-            ss[2] = this.snq[2] = this.seq[2] = this.bps[2] = this.pps[2] = (long)-999000999;
+            ss[0] = this.snq[0] = this.seq[0] = this.bps[0] = this.pps[0] = 999000999;
+            ss[1] = this.snq[1] = this.seq[1] = this.bps[1] = this.pps[1] = 0;
+            ss[2] = this.snq[2] = this.seq[2] = this.bps[2] = this.pps[2] = -999000999;
             noLockPoints = 0;
         }
         /// <summary>
