@@ -18,7 +18,7 @@ namespace HDHR_VCR
         /// <returns>the running tool</returns>
         protected Process startHDHRCommand(string args)
         {
-            ProcessStartInfo startInfo = new ProcessStartInfo(parentForm.currentSettings.getHRHRPath(), args);
+            ProcessStartInfo startInfo = new ProcessStartInfo(parentForm.currentSettings.getHDHRPath(), args);
             startInfo.UseShellExecute = false;
             startInfo.CreateNoWindow = true;
             startInfo.RedirectStandardOutput = true;

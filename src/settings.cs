@@ -62,7 +62,7 @@ namespace HDHR_VCR
         {
             // fill the controls from the current settings
             filenameText.Text = ourSettings.defaultFileName;
-            HDHRPathText.Text = ourSettings.getHRHRPath();
+            HDHRPathText.Text = ourSettings.getHDHRPath();
             closeTrayCheck.Checked = ourSettings.hideOnClose;
             startWithWinCheck.Checked = ourSettings.startWithWindows;
             associateTvpiCheck.Checked = ourSettings.associateTvpi;
@@ -584,7 +584,7 @@ namespace HDHR_VCR
             }
         }
 
-        public string getHRHRPath()
+        public string getHDHRPath()
         {
             return pathToHDHR;
         }

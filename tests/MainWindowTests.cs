@@ -49,7 +49,7 @@ namespace HDHR_VCR.Tests
                 Assert.Equal(pattern, loaded.defaultFileName);
                 Assert.True(loaded.hideOnClose && loaded.preventSleep && loaded.wakeUptoRecord && loaded.saveMetadata && loaded.restartFailedRecordings);
                 Assert.False(loaded.allowFocusStealing || loaded.startWithWindows || loaded.associateTvpi);
-                Assert.Equal(RunningProgram.ToolFolder + "hdhomerun_config.exe", loaded.getHRHRPath());
+                Assert.Equal(RunningProgram.ToolFolder + "hdhomerun_config.exe", loaded.getHDHRPath());
             });
         }
 
@@ -69,7 +69,7 @@ namespace HDHR_VCR.Tests
                 UI.Call(program.form, "settingsBtn_Click", program.form, EventArgs.Empty);
                 Assert.True(stayedOpen);
                 Assert.Contains("Invalid path to hdhomerun_config.exe", RunningProgram.Log(program.form));
-                Assert.Equal(RunningProgram.ToolFolder + "hdhomerun_config.exe", program.form.currentSettings.getHRHRPath());
+                Assert.Equal(RunningProgram.ToolFolder + "hdhomerun_config.exe", program.form.currentSettings.getHDHRPath());
             });
         }
 
