@@ -33,9 +33,9 @@ namespace HDHR_VCR
         /// Constructor to create a tuner object for one tuner of a device
         /// </summary>
         /// <param name="parentFormToSet">main form object that created this tuner list</param>
-        /// <param name="tunerIDToSet">device id of the device holding this tuner</param>
+        /// <param name="deviceIDToSet">device id of the device holding this tuner</param>
         /// <param name="tunerNumToSet">number of this tuner on the device</param>
-        public tuner(mainForm parentFormToSet, string tunerIDToSet, int tunerNumToSet)
+        public tuner(mainForm parentFormToSet, string deviceIDToSet, int tunerNumToSet)
         {
             parentForm = parentFormToSet;
             //set last used date to now
@@ -45,7 +45,7 @@ namespace HDHR_VCR
             //set the tuner number we found
             tunerNum = tunerNumToSet;
             //set device id
-            deviceID = tunerIDToSet;
+            deviceID = deviceIDToSet;
             //create display label to show up in debug window
             displayItem = new ListViewItem(deviceID + " #" + tunerNum);
             // Lets list view code get back to the tuner from a row.
