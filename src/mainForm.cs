@@ -736,8 +736,6 @@ namespace HDHR_VCR
 
             normalTrayIcon = notifyIcon.Icon;
 
-            var img = (Icon)Resources.ResourceManager.GetObject("activeRecordingIcon.ico");
-
             activeRecordingTrayIcon = new Icon(
                 new Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream("HDHR_VCR.activeRecordingIcon.ico")),
                 notifyIcon.Icon.Size);
@@ -841,9 +839,7 @@ namespace HDHR_VCR
                 recordingInfo.updateDisplay();
                 recordingsDisplay.Items.Add(recordingInfo.displayItem);
             } else {
-                recInfo existingEntry = (recInfo)recordings[(object)recordingInfo.recID];
-                existingEntry = recordingInfo;
-                existingEntry.updateDisplay();
+                recordingInfo.updateDisplay();
             }
             saveRecordingList();
             checkForEventsToRun();
@@ -1601,8 +1597,7 @@ namespace HDHR_VCR
             if (startAddFromTVPIAt != -1) {
                 // 14 is the length of "-addrecording ". The rest of the line is parsed as a saved
                 // recording string.
-                var testVar = commandLine.Substring(startAddFromTVPIAt + 14);
-                recInfo tempRecordingInfo = addRecordingFromString(testVar);
+                recInfo tempRecordingInfo = addRecordingFromString(commandLine.Substring(startAddFromTVPIAt + 14));
                 if (tempRecordingInfo != null) {
                     tempRecordingInfo.addToLog("Added recording from command line.");
                     this.notify("Added recording from command line.");
@@ -1822,11 +1817,7 @@ namespace HDHR_VCR
         private void recordingsDisplay_MouseClick(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Right) {
-                System.Drawing.Point p;
-                var pLoc = e.Location;
-                p = new System.Drawing.Point(pLoc.X, e.Location.Y);
-                p = recordingsDisplay.PointToScreen(e.Location);
-                recDisplayContextMenu.Show(p);
+                recDisplayContextMenu.Show(recordingsDisplay.PointToScreen(e.Location));
             }
         }
 
