@@ -811,11 +811,11 @@ namespace HDHR_VCR
                 }
                 for (int i = 0; i < tunerForDevice; i++) {
                     int newTunerIndex = tuners.Count;
-                    var tem = new tuner(this, devString, i);
-                    tem.parentForm = this;
+                    var newTuner = new tuner(this, devString, i);
+                    newTuner.parentForm = this;
                     // Inserting at tuners.Count appends, so tuners and tunersDisplay stay in the
                     // same order.
-                    tuners.Insert(newTunerIndex, tem);
+                    tuners.Insert(newTunerIndex, newTuner);
                     tunersDisplay.Items.Add(tuners[newTunerIndex].displayItem);
                 }
             }
@@ -1933,9 +1933,9 @@ namespace HDHR_VCR
                 if (cachedWMIQuery != null && cachedCapLocation == currentSettings.defaultFileName) {
                     // If it's the same capLocation as last time, just use the cached WMI query.
                     var freeSpaceSearcher = new ManagementObjectSearcher(cachedWMIQuery);
-                    foreach (ManagementObject useAll in freeSpaceSearcher.Get()) {
-                        if (useAll["FreeSpace"] != null) {                    
-                            e.Result = useAll["FreeSpace"].ToString();
+                    foreach (ManagementObject volume in freeSpaceSearcher.Get()) {
+                        if (volume["FreeSpace"] != null) {                    
+                            e.Result = volume["FreeSpace"].ToString();
                         }
                     }
                 }
@@ -1952,17 +1952,17 @@ namespace HDHR_VCR
                         if ((att & FileAttributes.ReparsePoint) == FileAttributes.ReparsePoint) {
                             // It is a reparse point; resolve the final destination of the link
                             // and then query for the info.
-                            string unResolved = escapeWql(JunctionPoint.GetTarget(testDir.FullName).TrimEnd(new char[] { '\\' }));
+                            string resolvedTarget = escapeWql(JunctionPoint.GetTarget(testDir.FullName).TrimEnd(new char[] { '\\' }));
                             var freeSpaceSearcher = new ManagementObjectSearcher(
-                            "Select FreeSpace from Win32_Volume where DeviceID LIKE'%" + unResolved + "%'");
-                            foreach (ManagementObject useAll in freeSpaceSearcher.Get()) {
-                                if (useAll["FreeSpace"] != null) {
-                                    e.Result = useAll["FreeSpace"].ToString();
+                            "Select FreeSpace from Win32_Volume where DeviceID LIKE'%" + resolvedTarget + "%'");
+                            foreach (ManagementObject volume in freeSpaceSearcher.Get()) {
+                                if (volume["FreeSpace"] != null) {
+                                    e.Result = volume["FreeSpace"].ToString();
                                 }
                             }
                             // Save this query as our cached query.
                             cachedCapLocation = currentSettings.defaultFileName;
-                            cachedWMIQuery = "Select * from Win32_Volume where DeviceID LIKE'%" + unResolved + "%'";
+                            cachedWMIQuery = "Select * from Win32_Volume where DeviceID LIKE'%" + resolvedTarget + "%'";
                             return;
                         }
                         testDir = testDir.Parent;
@@ -1970,9 +1970,9 @@ namespace HDHR_VCR
                     // No reparse points found, use normal query.
                     string driveLetter = escapeWql(this.currentSettings.defaultFileName.Substring(0, 2).ToUpper());
                     var freeSpaceSearcher1 = new ManagementObjectSearcher("Select FreeSpace from Win32_Volume where driveLetter='" + driveLetter + "'");
-                    foreach (ManagementObject useAll in freeSpaceSearcher1.Get()) {
-                        if (useAll["FreeSpace"] != null) {
-                            e.Result = useAll["FreeSpace"].ToString();
+                    foreach (ManagementObject volume in freeSpaceSearcher1.Get()) {
+                        if (volume["FreeSpace"] != null) {
+                            e.Result = volume["FreeSpace"].ToString();
                         }
                     }
                     // Save this query as our cached query.
